@@ -751,13 +751,13 @@ namespace CoreLib
 						m_progress		+= bytesRead;
 					}
 					
-					// download complete, notify complete event
-					m_downloadEvent(EventType.etComplete);
-
 					// cleanup
 					m_remoteStream.Close();
 					fileStream.Close();
 					m_client.Dispose();
+
+					// download complete and the local file closed, notify complete event
+					m_downloadEvent(EventType.etComplete);
 				}
 				catch (Exception ex) 
 				{
