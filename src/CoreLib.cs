@@ -1470,6 +1470,11 @@ namespace CoreLib
 										
 						String outFile = outDir + ((file.Length > 0) ? file + "\\" : "") + filename;
 
+						// System.IO and java.io take the host's own separators; on Windows these are no-ops.
+						outDir = outDir.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+						file = file.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+						outFile = outFile.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+
 						// the extracted file has to end up inside the output directory
 						string fullOutDir = System.IO.Path.GetFullPath(outDir);
 						string fullOutFile = System.IO.Path.GetFullPath(outFile);

@@ -51,7 +51,7 @@ namespace CoreLib
 
             foreach (string file in m_filePaths)
             {
-                ZipEntry zentry = new ZipEntry(ConvertPath(file));
+                ZipEntry zentry = new ZipEntry(ConvertPath(FileUtils.FormatPath(file)));
                 zoutStream.putNextEntry(zentry);
 
                 System.IO.FileStream fileStream = new System.IO.FileStream(file, System.IO.FileMode.Open);
@@ -83,9 +83,11 @@ namespace CoreLib
         private void DetermineBasePath()
         {
             // Keeps m_basePath as a leading prefix of every file's folder, so it only ever gets
-            // shorter. For example, C:\a\b\x.txt and C:\a\c\y.txt give C:\a.
-            foreach (string path in m_filePaths)
+            // shorter. For example, C:\a\b\x.txt and C:\a\c\y.txt give C:\a. Paths are taken
+            // with '\' separators, as FileUtils.FormatPath gives them on any host.
+            foreach (string file in m_filePaths)
             {
+                string path = FileUtils.FormatPath(file);
                 int lastIndex = path.LastIndexOf("\\");
                 string directory = (lastIndex >= 0) ? path.Substring(0, lastIndex) : path;
                 if (m_basePath == null)
