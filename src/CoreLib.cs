@@ -1197,10 +1197,9 @@ namespace CoreLib
 				{
 					// this node doesn't exist yet, so we need to add it
 					XmlNode currNode	= (XmlNode)node;
-					// Root has an empty path, so nodes created under it get a leading "/" and
-					// their paths differ from parsed ones such as "a"; later lookups by path then
-					// won't find them.
-					node				= currNode.AddChild(new XmlNode(currNode.Path + "/" + nodes[lev], new Hashtable(), ref node));
+					// Paths are built as the parser builds them, so nodes under the root get no
+					// leading "/" and later lookups by path find them.
+					node				= currNode.AddChild(new XmlNode(((currNode.Path.Length == 0) ? "" : currNode.Path + "/") + nodes[lev], new Hashtable(), ref node));
 
 				}
 				else 
@@ -1211,14 +1210,13 @@ namespace CoreLib
 					}
 					else
 					{	// got there, return pointer to node object
-						// Returns the existing first match; a path that had to be built falls
-						// through to the dummy node below, not the new node.
-						return (XmlNode)node;
+						// Returns the existing first match.
+						return (XmlNode)((XmlNode)node).GetChild(nodes[lev], 0);
 					}
 				}
 			}
-			// if we get here something is wrong so return a bum node
-			return new XmlNode("/");
+			// the last part of the path was built above, so node is the new node
+			return (XmlNode)node;
 		}
 
 		/// <summary>

@@ -20,5 +20,28 @@ namespace CoreLib.Tests
             Assert.Equal("second", second.Value);
             Assert.Equal("/", doc.GetNode("config/option", 2).Path);
         }
+
+        [Fact]
+        public void CreatedNodesAreWrittenAndFound()
+        {
+            string folder = TempFolder.New();
+            string path = Path.Combine(folder, "new.xml");
+            XmlDoc doc = new XmlDoc(path);
+            XmlNode option = doc.CreateNode("config/option");
+            option.SetAttribute("k", "v");
+            option.Value = "x";
+            Assert.Same(option, doc.CreateNode("config/option"));
+            Assert.Equal(1, doc.NodeCount("config/option"));
+            doc.WriteXml(path);
+
+            XmlDoc loaded = new XmlDoc(path);
+            loaded.CreateNode("config/extra").SetAttribute("a", "1");
+            loaded.WriteXml(path);
+
+            XmlDoc written = new XmlDoc(path);
+            Assert.Equal("v", written.GetNode("config/option", 0).Attribute("k", ""));
+            Assert.Equal("x", written.GetNode("config/option", 0).Value);
+            Assert.Equal("1", written.GetNode("config/extra", 0).Attribute("a", ""));
+        }
     }
 }
