@@ -710,6 +710,7 @@ namespace CoreLib
 			// next open the remote file
 			if (AttemptConnection()) 
 			{
+				FileStream	fileStream	= null;
 				try 
 				{
 					// get file size
@@ -719,7 +720,7 @@ namespace CoreLib
 					m_downloadThread.Priority = System.Threading.ThreadPriority.BelowNormal;
 
 					// create localfile
-					FileStream	fileStream	= new FileStream(m_localPath, FileMode.Create);
+					fileStream				= new FileStream(m_localPath, FileMode.Create);
 					byte[]		data		= new byte[speed];
 					int			bytesRead;
 
@@ -761,9 +762,19 @@ namespace CoreLib
 				}
 				catch (Exception ex) 
 				{
-					// Failures after connecting are stored but raise no event; listeners only see
-					// that etComplete never came, and the streams stay open.
+					// Failures after connecting are stored, the streams closed and etFailed
+					// raised; an abort has raised etAborted already.
 					m_lastException = ex;
+					if (fileStream != null)
+					{
+						fileStream.Close();
+					}
+					m_remoteStream.Close();
+					m_client.Dispose();
+					if (!(ex is System.Threading.ThreadAbortException))
+					{
+						m_downloadEvent(EventType.etFailed);
+					}
 				}
 			}
 			else 
@@ -1414,9 +1425,9 @@ namespace CoreLib
 			{
 				if (FileUtils.FilterMatch(file.Replace("/", "\\"), filter))
 				{
-					// result starts false, so the first failed match stops extraction; after one
-					// success the break is never reached and later failures are ignored.
-					result |= ExtractFile(file, outputPath, createDirectories, overwrite);
+					// The first failed match stops extraction and makes the result false, even
+					// after earlier matches were extracted.
+					result = ExtractFile(file, outputPath, createDirectories, overwrite);
 
 					if (!result)
 					{
@@ -1466,7 +1477,7 @@ namespace CoreLib
 							outDir = outDir + "\\";
 						}
 										
-						String outFile = outDir + ((file.Length > 0) ? file + "\\" : "") + filename;
+						String outFile = outDir + ((true == createDirectories && file.Length > 0) ? file + "\\" : "") + filename;
 
 						// System.IO and java.io take the host's own separators; on Windows these are no-ops.
 						outDir = outDir.Replace('\\', System.IO.Path.DirectorySeparatorChar);
@@ -1494,18 +1505,20 @@ namespace CoreLib
 
 						java.io.FileOutputStream fos = new java.io.FileOutputStream(outFile, false);
 						sbyte[] buffer = new sbyte[1024];
-						// Copies exactly the size recorded for the entry; an entry whose size is
-						// unknown reports -1, so nothing is written.
-						int remaining = (int)ze.getSize();
-						while (remaining > 0)
+						// Copies the entry until read gives -1 at its end, as an entry whose sizes
+						// follow its data reports a size of -1.
+						int read;
+						try
 						{
-                            // read returns -1 at stream end; that value reaches fos.write and the
-                            // loop, and the exception lands in the catch below.
-                            int read = zis.read(buffer, 0, 1024);
-							fos.write(buffer, 0, read);
-							remaining = remaining - read;
+							while ((read = zis.read(buffer, 0, 1024)) > 0)
+							{
+								fos.write(buffer, 0, read);
+							}
 						}
-						fos.close(); 
+						finally
+						{
+							fos.close();
+						}
 
 						
 						result	= true;

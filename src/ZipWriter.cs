@@ -54,17 +54,17 @@ namespace CoreLib
                 ZipEntry zentry = new ZipEntry(ConvertPath(FileUtils.FormatPath(file)));
                 zoutStream.putNextEntry(zentry);
 
-                System.IO.FileStream fileStream = new System.IO.FileStream(file, System.IO.FileMode.Open);
+                System.IO.FileStream fileStream = new System.IO.FileStream(file, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                 // The byte count is taken up front and drives the copy loop below, which ends once
-                // that many bytes are read.
+                // that many bytes are read, or earlier where the file has shrunk since.
                 Int32 length = (int)fileStream.Length;
                 fileStream.Close();
 
                 java.io.FileInputStream inStream = new java.io.FileInputStream(file);
                 sbyte[] buffer = new sbyte[1024];
-                while (length > 0)
+                int k;
+                while (length > 0 && (k = inStream.read(buffer, 0, 1024)) > 0)
                 {
-                    int k = inStream.read(buffer, 0, 1024);
                     zoutStream.write(buffer, 0, k);
                     length -= k;
                 }
@@ -84,17 +84,18 @@ namespace CoreLib
         {
             // Keeps m_basePath as a leading prefix of every file's folder, so it only ever gets
             // shorter. For example, C:\a\b\x.txt and C:\a\c\y.txt give C:\a. Paths are taken
-            // with '\' separators, as FileUtils.FormatPath gives them on any host.
+            // with '\' separators, as FileUtils.FormatPath gives them on any host, and matched
+            // by whole folder names, so C:\a\b is not taken as part of C:\a\bc.
             foreach (string file in m_filePaths)
             {
                 string path = FileUtils.FormatPath(file);
                 int lastIndex = path.LastIndexOf("\\");
-                string directory = (lastIndex >= 0) ? path.Substring(0, lastIndex) : path;
+                string directory = (lastIndex >= 0) ? path.Substring(0, lastIndex) : "";
                 if (m_basePath == null)
                 {
                     m_basePath = directory;
                 }
-                else if (directory.IndexOf(m_basePath) == 0)
+                else if ((directory + "\\").IndexOf(m_basePath + "\\") == 0)
                 {
                     // the path is still part of the longest common sub-directory
                     continue;
@@ -106,7 +107,7 @@ namespace CoreLib
                     {
                         lastIndex = m_basePath.LastIndexOf("\\");
                         m_basePath = (lastIndex >= 0) ? m_basePath.Substring(0, lastIndex) : "";
-                        if (directory.IndexOf(m_basePath) == 0) break;
+                        if ((directory + "\\").IndexOf(m_basePath + "\\") == 0) break;
                     }
                     // Once the shared part is empty it cannot grow again, so the rest of the files
                     // are skipped.
@@ -128,7 +129,7 @@ namespace CoreLib
             }
             else
             {
-                path = path.Replace(m_basePath, "");
+                path = path.Substring(m_basePath.Length);
             }
             // Zip entry names use forward slashes and have no leading separator.
             if (path[0] == '\\') path = path.Substring(1);

@@ -26,7 +26,7 @@ namespace CoreLib.Tests
             server.Start();
             Thread serving = new Thread(() =>
             {
-                for (int requests = 0; requests < 2; requests++)
+                for (int requests = 0; requests < 3; requests++)
                 {
                     HttpListenerContext context = server.GetContext();
                     if (context.Request.Url.AbsolutePath == "/patch.bin")
@@ -56,6 +56,12 @@ namespace CoreLib.Tests
             WebDownload missing = Download(url + "missing.bin", local + ".missing", events);
             Assert.Equal(WebDownload.EventType.etFailed, Assert.Single(events));
             Assert.NotNull(missing.LastException);
+
+            // The connection succeeds but the local file cannot be written.
+            events.Clear();
+            WebDownload unwritable = Download(url + "patch.bin", Path.Combine(local + ".missing", "patch.bin"), events);
+            Assert.Equal(WebDownload.EventType.etFailed, events[events.Count - 1]);
+            Assert.IsType<DirectoryNotFoundException>(unwritable.LastException);
             serving.Join();
             server.Close();
         }

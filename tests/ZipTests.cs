@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.IO.Compression;
 using Xunit;
@@ -42,6 +43,28 @@ namespace CoreLib.Tests
             single.Files.Add(Path.Combine(data, "sub", "b.txt"));
             single.Save();
             Assert.Equal(new object[] { "b.txt" }, new ZipReader(zip).Contents(ZipContents.All).ToArray());
+
+            // Folders whose names share a prefix share only their parent; read-only files are read.
+            Directory.CreateDirectory(Path.Combine(data, "subway"));
+            File.WriteAllText(Path.Combine(data, "subway", "c.txt"), "c");
+            File.SetAttributes(Path.Combine(data, "subway", "c.txt"), FileAttributes.ReadOnly);
+            ZipWriter siblings = new ZipWriter(zip);
+            siblings.Files.Add(Path.Combine(data, "sub", "b.txt"));
+            siblings.Files.Add(Path.Combine(data, "subway", "c.txt"));
+            Assert.True(siblings.Save());
+            Assert.Equal(new object[] { "sub/b.txt", "subway/c.txt" }, new ZipReader(zip).Contents(ZipContents.All).ToArray());
+
+            // Relative paths: a file named like its folder, and a bare file name.
+            Environment.CurrentDirectory = data;
+            File.WriteAllText(Path.Combine("sub", "sub.txt"), "s");
+            ZipWriter relative = new ZipWriter(zip);
+            relative.Files.Add(Path.Combine("sub", "sub.txt"));
+            relative.Save();
+            Assert.Equal(new object[] { "sub.txt" }, new ZipReader(zip).Contents(ZipContents.All).ToArray());
+            relative = new ZipWriter(zip);
+            relative.Files.Add("a.txt");
+            relative.Save();
+            Assert.Equal(new object[] { "a.txt" }, new ZipReader(zip).Contents(ZipContents.All).ToArray());
         }
 
         [Fact]
@@ -70,6 +93,17 @@ namespace CoreLib.Tests
             Assert.False(File.Exists(Path.Combine(output, "data", "b.bin")));
             Assert.False(File.Exists(Path.Combine(output, "top.txt")));
             Assert.False(reader.Extract("*.none", output, true, true));
+
+            // Without createDirectories, the files land in the output folder itself.
+            string flat = Path.Combine(root, "flat");
+            Assert.True(reader.Extract(@"data\*.txt", flat, false, true));
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(flat, "a.txt")));
+
+            // top.txt comes first and is written; a.txt then fails, and so does the whole extraction.
+            string blocked = Path.Combine(root, "blocked");
+            Directory.CreateDirectory(Path.Combine(blocked, "data", "a.txt"));
+            Assert.False(reader.Extract("*.txt", blocked, true, true));
+            Assert.True(File.Exists(Path.Combine(blocked, "top.txt")));
         }
     }
 }

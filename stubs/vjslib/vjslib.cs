@@ -94,7 +94,6 @@ namespace java.util.zip
     public class ZipEntry
     {
         private string m_name;
-        internal long m_size = -1;
 
         public ZipEntry(string name)
         {
@@ -109,14 +108,6 @@ namespace java.util.zip
         public bool isDirectory()
         {
             return m_name.EndsWith("/");
-        }
-
-        /// <summary>
-        /// The uncompressed size, or -1 where it is not known.
-        /// </summary>
-        public long getSize()
-        {
-            return m_size;
         }
     }
 
@@ -163,9 +154,7 @@ namespace java.util.zip
                 }
                 ZipArchiveEntry entry = m_archive.Entries[m_next++];
                 m_entryStream = entry.Open();
-                ZipEntry result = new ZipEntry(entry.FullName);
-                result.m_size = entry.Length;
-                return result;
+                return new ZipEntry(entry.FullName);
             }
             catch (InvalidDataException e)
             {
