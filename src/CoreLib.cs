@@ -557,26 +557,26 @@ namespace CoreLib
 			// The same phrase, salt and init vector must be passed to DecryptString; the 32
 			// derived bytes form a 256-bit key, and the init vector must give exactly 16 ASCII
 			// bytes to fit the AES block size.
-			byte[] a = System.Text.Encoding.ASCII.GetBytes(initVector);
-			byte[] b = System.Text.Encoding.ASCII.GetBytes(salt);
+			byte[] initVectorBytes = System.Text.Encoding.ASCII.GetBytes(initVector);
+			byte[] saltBytes = System.Text.Encoding.ASCII.GetBytes(salt);
 			// ASCII encoding turns non-ASCII characters into '?', so they cannot be recovered
 			// after decryption.
-			byte[] c = System.Text.Encoding.ASCII.GetBytes(rawString);
+			byte[] rawBytes = System.Text.Encoding.ASCII.GetBytes(rawString);
 			// PasswordDeriveBytes with SHA1 and 2 iterations; both methods must keep identical
 			// parameters or decryption yields different bytes.
-			System.Security.Cryptography.PasswordDeriveBytes deriveBytes = new System.Security.Cryptography.PasswordDeriveBytes(phrase, b, "SHA1", 2);
-			byte[] f = deriveBytes.GetBytes(32);
+			System.Security.Cryptography.PasswordDeriveBytes deriveBytes = new System.Security.Cryptography.PasswordDeriveBytes(phrase, saltBytes, "SHA1", 2);
+			byte[] keyBytes = deriveBytes.GetBytes(32);
 			System.Security.Cryptography.RijndaelManaged provider = new System.Security.Cryptography.RijndaelManaged();
-			System.Security.Cryptography.ICryptoTransform transform = provider.CreateEncryptor(f, a);
+			System.Security.Cryptography.ICryptoTransform transform = provider.CreateEncryptor(keyBytes, initVectorBytes);
 			MemoryStream memStream = new MemoryStream();
 			System.Security.Cryptography.CryptoStream cryptoStream = new System.Security.Cryptography.CryptoStream(memStream, transform, System.Security.Cryptography.CryptoStreamMode.Write);
-			cryptoStream.Write(c, 0, c.Length);
+			cryptoStream.Write(rawBytes, 0, rawBytes.Length);
 			cryptoStream.FlushFinalBlock();
-			byte[] g = memStream.ToArray();
+			byte[] encryptedBytes = memStream.ToArray();
 
 			memStream.Close();
 			cryptoStream.Close();
-			return Convert.ToBase64String(g);
+			return Convert.ToBase64String(encryptedBytes);
 		}
 
 		/// <summary>
@@ -588,23 +588,23 @@ namespace CoreLib
 		/// <param name="initVector">The initvector used to encrypt the string</param>
 		public static string DecryptString(string encString, string phrase, string salt, string initVector) 
 		{
-			byte[] a = System.Text.Encoding.ASCII.GetBytes(initVector);
-			byte[] b = System.Text.Encoding.ASCII.GetBytes(salt);
-			byte[] c = Convert.FromBase64String(encString);
-			System.Security.Cryptography.PasswordDeriveBytes deriveBytes = new System.Security.Cryptography.PasswordDeriveBytes(phrase, b, "SHA1", 2);
-			byte[] f = deriveBytes.GetBytes(32);
+			byte[] initVectorBytes = System.Text.Encoding.ASCII.GetBytes(initVector);
+			byte[] saltBytes = System.Text.Encoding.ASCII.GetBytes(salt);
+			byte[] encryptedBytes = Convert.FromBase64String(encString);
+			System.Security.Cryptography.PasswordDeriveBytes deriveBytes = new System.Security.Cryptography.PasswordDeriveBytes(phrase, saltBytes, "SHA1", 2);
+			byte[] keyBytes = deriveBytes.GetBytes(32);
 			System.Security.Cryptography.RijndaelManaged provider = new System.Security.Cryptography.RijndaelManaged();
-			System.Security.Cryptography.ICryptoTransform transform = provider.CreateDecryptor(f, a);
-			MemoryStream memStream = new MemoryStream(c);
+			System.Security.Cryptography.ICryptoTransform transform = provider.CreateDecryptor(keyBytes, initVectorBytes);
+			MemoryStream memStream = new MemoryStream(encryptedBytes);
 			System.Security.Cryptography.CryptoStream cryptoStream = new System.Security.Cryptography.CryptoStream(memStream, transform, System.Security.Cryptography.CryptoStreamMode.Read);
-			// Plain text is never longer than the cipher text, so c.Length is enough room.
-			byte[] g = new byte[c.Length];
+			// Plain text is never longer than the cipher text, so encryptedBytes.Length is enough room.
+			byte[] decryptedBytes = new byte[encryptedBytes.Length];
 			// A single Read call is relied on to return all decrypted bytes; only bytesRead bytes
 			// are turned back into text.
-			int bytesRead = cryptoStream.Read(g, 0, g.Length);
+			int bytesRead = cryptoStream.Read(decryptedBytes, 0, decryptedBytes.Length);
 			memStream.Close();
 			cryptoStream.Close();
-			return System.Text.Encoding.ASCII.GetString(g, 0, bytesRead);
+			return System.Text.Encoding.ASCII.GetString(decryptedBytes, 0, bytesRead);
 		}
 	}
 
