@@ -401,20 +401,20 @@ namespace CoreLib
 		{
 			// Splits the filter into folder, name and extension; "data\\*.txt" gives folder
 			// "data", name "*", extension "txt".
-			int nDotPosition = filter.LastIndexOf(@"\");
+			int nPos = filter.LastIndexOf(@"\");
 
-			string filterPath	= nDotPosition >= 0 ? filter.Substring(0, nDotPosition) : "";
-			string filterFile	= nDotPosition >= 0 ? filter.Substring(nDotPosition + 1) : filter;
+			string filterPath	= nPos >= 0 ? filter.Substring(0, nPos) : "";
+			string filterFile	= nPos >= 0 ? filter.Substring(nPos + 1) : filter;
 
-			nDotPosition	= filterFile.LastIndexOf(".");
-			string filterExt	= nDotPosition >= 0 ?  filterFile.Substring(nDotPosition + 1) : "";
-			filterFile	= nDotPosition >= 0 ? filterFile.Substring(0, nDotPosition) : filterFile;
+			nPos	= filterFile.LastIndexOf(".");
+			string filterExt	= nPos >= 0 ?  filterFile.Substring(nPos + 1) : "";
+			filterFile	= nPos >= 0 ? filterFile.Substring(0, nPos) : filterFile;
 
 
-			nDotPosition			= filePath.LastIndexOf(@"\");
+			nPos			= filePath.LastIndexOf(@"\");
 			
-			string filePathFragment = nDotPosition >= 0 ? filePath.Substring(0, nDotPosition) : "";
-			string fileFileFragment = nDotPosition >= 0 ? filePath.Substring(nDotPosition + 1) : filePath;
+			string filePathFragment = nPos >= 0 ? filePath.Substring(0, nPos) : "";
+			string fileFileFragment = nPos >= 0 ? filePath.Substring(nPos + 1) : filePath;
 
 			// The folder must match exactly and case-sensitively; a filter without a folder
 			// matches any folder.
@@ -423,8 +423,8 @@ namespace CoreLib
 				return false;
 			}
 
-			nDotPosition	= fileFileFragment.LastIndexOf(".");
-			string fileExt		= nDotPosition >= 0 ? fileFileFragment.Substring(nDotPosition + 1) : "";
+			nPos	= fileFileFragment.LastIndexOf(".");
+			string fileExt		= nPos >= 0 ? fileFileFragment.Substring(nPos + 1) : "";
 
 			// An empty or "*" extension in the filter accepts any extension, including none.
 			if (filterExt.Length > 0 && filterExt != fileExt && filterExt != "*")
@@ -432,7 +432,7 @@ namespace CoreLib
 				return false;
 			}
 
-			fileFileFragment = nDotPosition >= 0 ? fileFileFragment.Substring(0, nDotPosition) : fileFileFragment;
+			fileFileFragment = nPos >= 0 ? fileFileFragment.Substring(0, nPos) : fileFileFragment;
 
 			// The name part is either "*" or an exact, case-sensitive match; partial wildcards
 			// such as "a*" only match the literal name.
