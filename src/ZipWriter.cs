@@ -40,8 +40,6 @@ namespace CoreLib
 
         public bool Save()
         {
-            bool result = true;
-
             java.io.FileOutputStream outStream = new java.io.FileOutputStream(m_path, false);
             ZipOutputStream zoutStream = new ZipOutputStream(outStream);
             
@@ -62,11 +60,11 @@ namespace CoreLib
 
                 java.io.FileInputStream inStream = new java.io.FileInputStream(file);
                 sbyte[] buffer = new sbyte[1024];
-                int k;
-                while (length > 0 && (k = inStream.read(buffer, 0, 1024)) > 0)
+                int bytesRead;
+                while (length > 0 && (bytesRead = inStream.read(buffer, 0, buffer.Length)) > 0)
                 {
-                    zoutStream.write(buffer, 0, k);
-                    length -= k;
+                    zoutStream.write(buffer, 0, bytesRead);
+                    length -= bytesRead;
                 }
 
                 inStream.close();
@@ -74,7 +72,7 @@ namespace CoreLib
             zoutStream.close();
             outStream.close();
 
-            return result;
+            return true;
         }
 
         /// <summary>
