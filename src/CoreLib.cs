@@ -1073,7 +1073,7 @@ namespace CoreLib
 				m_value = value;
 			}
 		}
-	} // Enc Class XmlNode
+	} // End Class XmlNode
 
 
 /// <summary>
@@ -1510,7 +1510,7 @@ namespace CoreLib
 						int read;
 						try
 						{
-							while ((read = zis.read(buffer, 0, 1024)) > 0)
+							while ((read = zis.read(buffer, 0, buffer.Length)) > 0)
 							{
 								fos.write(buffer, 0, read);
 							}
